@@ -113,7 +113,6 @@ namespace PlcKit
 
             if (thread != null)
             {
-                thread.Interrupt();
                 thread.Abort();
                 thread = null;
             }
