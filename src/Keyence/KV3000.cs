@@ -165,7 +165,19 @@ namespace PlcKit.Keyence
 		
 		protected override void DisconnectPlc()
 		{
-			this.GetResponseWithExpected("CQ\r", "CF\r");
+			try
+			{
+				this.GetResponseWithExpected("CQ\r", "CF\r");
+			}
+			catch (Exception e)
+			{
+				// a closed port or a silent device: the port is closed all the same
+				logger.Error(e);
+			}
+			finally
+			{
+				base.DisconnectPlc();
+			}
 		}
 		
 		private bool IsE0(string response)
