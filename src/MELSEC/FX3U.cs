@@ -175,9 +175,8 @@ namespace PlcKit.MELSEC
 		}
 		
 		/// <summary>
-		/// Collects text until a chunk containing CRLF arrives or 2000 ms pass. On timeout the
-		/// partial text is returned, possibly empty, and no exception is raised. The loop polls
-		/// without sleeping.
+		/// Collects text until it holds CRLF or 2000 ms pass. On timeout the partial text is
+		/// returned, possibly empty, and no exception is raised. The loop polls without sleeping.
 		/// </summary>
 		protected string ReceivePacket()
 		{
@@ -187,9 +186,7 @@ namespace PlcKit.MELSEC
 			while(true) {
 				string bufStr = serialPort.ReadExisting();
 				ret += bufStr;
-				// Only the chunk just read is checked, so a CRLF split across two reads is not
-				// seen and the loop runs until the timeout.
-				if(bufStr.Contains("\r\n")) {
+				if(ret.Contains("\r\n")) {
 					break;
 				}
 				
@@ -323,13 +320,15 @@ namespace PlcKit.MELSEC
 		}
 		
 		/// <summary>
-		/// Only the first group is read before returning. The result lists every monitored device
-		/// in the order it was added, as "1" and "0" joined by spaces.
+		/// Every monitored group is read first. The result lists every monitored device in the
+		/// order it was added, as "1" and "0" joined by spaces.
 		/// </summary>
 		protected override string CmdMBR(string[] elements)
 		{
 			foreach(FXDeviceGroup group in monitoringBitDeviceGroup) {
 				GetBitValuesForGroup(group);
+			}
+			if(monitoringBitDeviceGroup.Count > 0) {
 				string[] values = new string[monitoringBitDevices.Count];
 				int i=0;
 				foreach(FXDevice device in monitoringBitDevices) {
@@ -352,7 +351,7 @@ namespace PlcKit.MELSEC
         }
 
         /// <summary>
-        /// Same shape as CmdMBR: only the first group is read, and every monitored word value is
+        /// Same shape as CmdMBR: every monitored group is read, and every monitored word value is
         /// returned in decimal.
         /// </summary>
         protected override string CmdMWR(string[] elements)
@@ -360,6 +359,9 @@ namespace PlcKit.MELSEC
             foreach (FXDeviceGroup group in monitoringWordDeviceGroup)
             {
                 GetWordValuesForGroup(group);
+            }
+            if (monitoringWordDeviceGroup.Count > 0)
+            {
                 string[] values = new string[monitoringWordDevices.Count];
                 int i = 0;
                 foreach (FXDevice device in monitoringWordDevices)

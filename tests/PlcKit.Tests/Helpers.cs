@@ -35,6 +35,16 @@ namespace PlcKit.Tests
             return true;
         }
 
+        /*
+         * Stops a PLC once its thread waits for a terminal: Mono's Thread.Abort can crash the
+         * process when it meets a thread that waits for a lock.
+         */
+        public static void Stop(Plc plc)
+        {
+            Until(() => plc.PlcStatus == Plc.Status.Listing);
+            plc.Stop();
+        }
+
         public static T Find<T>(Control parent, string name) where T : Control
         {
             return (T)parent.Controls.Find(name, true).Single();
@@ -93,6 +103,7 @@ namespace PlcKit.Tests
         public SerialLine(int port)
         {
             Path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "plc-tty-" + port);
+            File.Delete(Path);  // a link left by a killed socat
             socat = Process.Start("socat", "pty,link=" + Path + ",raw,echo=0,ignoreeof tcp:127.0.0.1:" + port);
             Assert.True(Helpers.Until(() => File.Exists(Path)));
         }

@@ -33,7 +33,7 @@ namespace PlcKit.Tests
             }
             finally
             {
-                plc.Stop();
+                Helpers.Stop(plc);
                 if (device != null) device.Stop();
             }
         }
@@ -53,7 +53,7 @@ namespace PlcKit.Tests
                         Assert.Equal("OK", terminal.Send("WRS DM0 2 5 6"));
                         Assert.Equal("5 6", terminal.Send("RDS DM0 2"));
                     }
-                    plc.Stop();
+                    Helpers.Stop(plc);
                     Assert.True(Helpers.Until(() => plc.PlcStatus == Plc.Status.Idle));
 
                     plc.Start();
@@ -64,7 +64,7 @@ namespace PlcKit.Tests
                 }
                 finally
                 {
-                    plc.Stop();
+                    Helpers.Stop(plc);
                     device.Stop();
                 }
             }
@@ -94,7 +94,7 @@ namespace PlcKit.Tests
                 }
                 finally
                 {
-                    plc.Stop();
+                    Helpers.Stop(plc);
                     silent.Stop();
                 }
             }
@@ -133,7 +133,7 @@ namespace PlcKit.Tests
                 }
                 finally
                 {
-                    plc.Stop();
+                    Helpers.Stop(plc);
                     device.Stop();
                 }
             }

@@ -75,6 +75,7 @@ namespace PlcKit.Tests
                         Assert.False(reloaded.Plcs.Single().IsRunning);
                     }
                     PlcTableViewCell cell = panel.Cells.Single();
+                    Assert.True(Helpers.Until(() => cell.Plc.PlcStatus == Plc.Status.Listing));
                     cell.StopAction();
                     panel.RemoveCell(cell);
                     Assert.Empty(Document.Load().Plcs);
@@ -157,7 +158,7 @@ namespace PlcKit.Tests
             }
             finally
             {
-                demo.Stop();
+                Helpers.Stop(demo);
             }
         }
     }
