@@ -1,8 +1,9 @@
 /*
- * Stand-in for the PLC hardware (KEYENCE KV host link, MELSEC FX computer link format 4).
- * Not the real device: a device memory on 127.0.0.1 that answers each read with what was written.
+ * Stand-in for the PLC hardware (KEYENCE KV host link, MELSEC FX computer link format 4, MELSEC
+ * MC protocol 4C frame format 4). Not the real device: a device memory on 127.0.0.1 that answers
+ * each read with what was written.
  *
- * mono PlcDevice.exe HOSTLINK_PORT [FX_PORT]
+ * mono PlcDevice.exe HOSTLINK_PORT [FX_PORT [Q_PORT]]
  */
 using System;
 using System.Collections.Generic;
@@ -21,6 +22,7 @@ namespace PlcDevice
         const char STX = (char)0x02, ETX = (char)0x03, ENQ = (char)0x05, ACK = (char)0x06, NAK = (char)0x15;
 
         IDictionary<string, int> memory = new Dictionary<string, int>();
+        public int Delay;   // milliseconds before each answer: a slow device
         string[] monitoringBitDevices = new string[0];
         string[] monitoringWordDevices = new string[0];
 
@@ -36,6 +38,10 @@ namespace PlcDevice
             if (args.Length > 1)
             {
                 Serve(int.Parse(args[1]), device.ServeComputerLink);
+            }
+            if (args.Length > 2)
+            {
+                Serve(int.Parse(args[2]), device.ServeMcProtocol);
             }
             Console.WriteLine("PLC stand-in on 127.0.0.1:" + string.Join(", ", args));
             Thread.Sleep(Timeout.Infinite);
@@ -86,8 +92,9 @@ namespace PlcDevice
             }
         }
 
-        static void Write(Stream stream, string answer)
+        void Write(Stream stream, string answer)
         {
+            Thread.Sleep(Delay);
             byte[] bytes = Encoding.ASCII.GetBytes(answer + "\r\n");
             stream.Write(bytes, 0, bytes.Length);
         }
@@ -204,11 +211,9 @@ namespace PlcDevice
                     case "BR": return Reply(header, FxValues(data, v => v.ToString()));
                     case "WR": return Reply(header, FxValues(data, v => v.ToString("X4")));
                     case "BW":
-                        FxWrite(data, 1);
-                        return ACK + header;
+                        return FxWrite(data, 1) ? ACK + header : NAK + header + "06";
                     case "WW":
-                        FxWrite(data, 4);
-                        return ACK + header;
+                        return FxWrite(data, 4) ? ACK + header : NAK + header + "06";
                     case "RR":
                     case "RS":
                         memory["M8000"] = body.Substring(4, 2) == "RR" ? 1 : 0;
@@ -247,13 +252,70 @@ namespace PlcDevice
             return string.Concat(Enumerable.Range(0, count).Select(i => format(ValueForKey(FxKey(data.Substring(0, 5), i)))));
         }
 
-        void FxWrite(string data, int width)
+        bool FxWrite(string data, int width)
         {
             int count = Convert.ToInt32(data.Substring(5, 2), 16);
+            if (data.Length != 7 + count * width)
+            {
+                return false;
+            }
             for (int i = 0; i < count; i++)
             {
                 memory[FxKey(data.Substring(0, 5), i)] = Convert.ToInt32(data.Substring(7 + i * width, width), 16);
             }
+            return true;
+        }
+        #endregion
+
+        #region MELSEC MC protocol, QnA-compatible 4C frame, format 4
+        public void ServeMcProtocol(Stream stream)
+        {
+            foreach (string line in Lines(stream, '\n'))
+            {
+                if (line.Length > 0 && line[0] == ENQ)
+                {
+                    Write(stream, McProtocol(line.Substring(1)));
+                }
+            }
+        }
+
+        /*
+         * F9 station(2) network(2) PC(2) self station(2) command(4) subcommand(4) device code(2)
+         * device number(6) points(4, hex) data sum(2). Subcommand 0001 takes a char a bit, 0000 four
+         * hex digits a word. X, Y, B, W, SB and SW are numbered in hex, the others in decimal.
+         */
+        public string McProtocol(string frame)
+        {
+            string header = frame.Substring(0, 10);
+            try
+            {
+                string body = frame.Substring(0, frame.Length - 2);
+                string code = body.Substring(18, 2).TrimEnd('*');
+                bool hex = new string[] { "X", "Y", "B", "W", "SB", "SW" }.Contains(code);
+                int number = Convert.ToInt32(body.Substring(20, 6), hex ? 16 : 10);
+                int points = Convert.ToInt32(body.Substring(26, 4), 16);
+                string data = body.Substring(30);
+                int width = body.Substring(14, 4) == "0001" ? 1 : 4;
+                string command = Sum(body) == frame.Substring(body.Length) ? body.Substring(10, 4) : "sum error";
+                lock (this)
+                {
+                    if (command == "0401" && data.Length == 0)
+                    {
+                        return Reply(header, string.Concat(Enumerable.Range(0, points).Select(i => ValueForKey(code + (number + i)).ToString(width == 1 ? "" : "X4"))));
+                    }
+                    if (command == "1401" && data.Length == points * width)
+                    {
+                        for (int i = 0; i < points; i++)
+                        {
+                            memory[code + (number + i)] = Convert.ToInt32(data.Substring(i * width, width), 16);
+                        }
+                        return ACK + header;
+                    }
+                }
+            }
+            catch (FormatException) { }
+            catch (ArgumentException) { }
+            return NAK + header + "0050";    // the request is not understood
         }
         #endregion
     }

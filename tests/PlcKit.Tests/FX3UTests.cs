@@ -1,4 +1,7 @@
+using System;
 using System.Diagnostics;
+using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -35,6 +38,8 @@ namespace PlcKit.Tests
                         Assert.Equal("OK", terminal.Send("WRS D0.H 2 00FF 0010"));
                         Assert.Equal("255 16", terminal.Send("RDS D0 2"));
                         Assert.Equal("00FF 0010", terminal.Send("RDS D0.H 2"));
+                        Assert.Equal("OK", terminal.Send("WR D2 -1"));
+                        Assert.Equal("65535", terminal.Send("RDS D2 1"));
                         Assert.Equal("OK", terminal.Send("WR D100 7"));
                         Assert.Equal("OK", terminal.Send("MWS D100 D1"));
                         Assert.Equal("7 16", terminal.Send("MWR"));
@@ -104,6 +109,104 @@ namespace PlcKit.Tests
                 {
                     Helpers.Stop(plc);
                     listener.Stop();
+                }
+            }
+        }
+
+        [Fact]
+        public void QSerialTurnsTerminalCommandsIntoMcFrames()
+        {
+            TcpListener device = Device.Serve(18762, new Device().ServeMcProtocol);
+            using (SerialLine line = new SerialLine(18762))
+            {
+                QSerial plc = new QSerial { ComPort = line.Path, ListenPortNo = 18761 };
+                plc.Start();
+                try
+                {
+                    using (Terminal terminal = new Terminal(18761))
+                    {
+                        // W and X are numbered in hex: W1A is the 27th W, X10..X17 are one group
+                        Assert.Equal("OK", terminal.Send("WRS W1A.H 1 ABCD"));
+                        Assert.Equal("ABCD", terminal.Send("RDS W1A.H 1"));
+                        Assert.Equal("OK", terminal.Send("WR D0 -1"));
+                        Assert.Equal("FFFF " + string.Join(" ", Enumerable.Repeat("0000", 15)), terminal.Send("RDS D0.H 16"));
+
+                        Assert.Equal("OK", terminal.Send("ST M1"));
+                        Assert.Equal("OK", terminal.Send("ST X11"));
+                        Assert.Equal("OK", terminal.Send("MBS M1 X11 X17"));
+                        Assert.Equal("1 1 0", terminal.Send("MBR"));
+                        Assert.Equal("OK", terminal.Send("RS X11"));
+                        Assert.Equal("1 0 0", terminal.Send("MBR"));
+
+                        Assert.Equal("OK", terminal.Send("WRS W10 2 5 6"));
+                        Assert.Equal("OK", terminal.Send("MWS W11 W10 D0"));
+                        Assert.Equal("6 5 65535", terminal.Send("MWR"));
+                        Assert.Equal("1", terminal.Send("?M"));
+                    }
+                }
+                finally
+                {
+                    Helpers.Stop(plc);
+                    device.Stop();
+                }
+            }
+        }
+
+        /*
+         * A PLC that refuses (NAK) every request until the given time, then answers.
+         */
+        static Action<Stream> RefuseUntil(DateTime time, Func<string, string> answer)
+        {
+            return stream =>
+            {
+                StringBuilder frame = new StringBuilder();
+                int b;
+                while ((b = stream.ReadByte()) >= 0)
+                {
+                    frame.Append((char)b);
+                    if (b == '\n' && frame[0] == 0x05)
+                    {
+                        string reply = DateTime.Now < time ? "\x15" : answer(frame.ToString(1, frame.Length - 3));
+                        byte[] bytes = Encoding.ASCII.GetBytes(reply + "\r\n");
+                        stream.Write(bytes, 0, bytes.Length);
+                    }
+                    if (b == '\n')
+                    {
+                        frame.Clear();
+                    }
+                }
+            };
+        }
+
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void AMelsecPlcThatRefusesIsNotTakenAsConnected(bool q)
+        {
+            Device memory = new Device();
+            Func<string, string> answer = q ? (Func<string, string>)memory.McProtocol : memory.ComputerLink;
+            TcpListener device = Device.Serve(18772, RefuseUntil(DateTime.Now.AddSeconds(4), answer));
+            using (SerialLine line = new SerialLine(18772))
+            {
+                FX3U plc = q ? new QSerial() : new FX3U();
+                plc.ComPort = line.Path;
+                plc.ListenPortNo = 18771;
+                plc.RetryTime = 0.2;
+                plc.Start();
+                try
+                {
+                    Assert.True(Helpers.Until(() => plc.PlcStatus == Plc.Status.ConnectingToPlc));
+                    Thread.Sleep(2000);
+                    Assert.Equal(Plc.Status.ConnectingToPlc, plc.PlcStatus);
+                    using (Terminal terminal = new Terminal(18771))
+                    {
+                        Assert.Equal("1", terminal.Send("?M"));
+                    }
+                }
+                finally
+                {
+                    Helpers.Stop(plc);
+                    device.Stop();
                 }
             }
         }

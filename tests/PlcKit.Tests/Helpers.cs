@@ -86,6 +86,23 @@ namespace PlcKit.Tests
             return reader.ReadLine();
         }
 
+        public string Read()
+        {
+            return reader.ReadLine();
+        }
+
+        /*
+         * Sends a command, then drops the connection with a reset before its answer comes.
+         */
+        public void Leave(string command)
+        {
+            writer.Write(command + "\r");
+            writer.Flush();
+            Thread.Sleep(200);
+            client.LingerState = new LingerOption(true, 0);
+            client.Close();
+        }
+
         public void Dispose()
         {
             client.Close();

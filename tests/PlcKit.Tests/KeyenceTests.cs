@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
@@ -135,6 +136,85 @@ namespace PlcKit.Tests
                 {
                     Helpers.Stop(plc);
                     device.Stop();
+                }
+            }
+        }
+
+        /*
+         * A terminal that stays silent past the 30 s receive timeout is let go, and its last command
+         * is not sent again.
+         */
+        [Fact]
+        public void ASilentTerminalIsLetGoAfterTheReceiveTimeout()
+        {
+            TcpListener device = Device.Serve(18802, new Device().ServeHostLink);
+            using (SerialLine line = new SerialLine(18802))
+            {
+                Plc[] plcs = {
+                    new KV5000Demo { ListenPortNo = 18801 },
+                    new KV5000 { PlcHost = "127.0.0.1", PlcPortNo = 18802, ListenPortNo = 18803 },
+                    new KV3000 { ComPort = line.Path, ListenPortNo = 18804 },
+                };
+                List<Terminal> terminals = new List<Terminal>();
+                try
+                {
+                    foreach (Plc plc in plcs)
+                    {
+                        plc.Start();
+                        terminals.Add(new Terminal(plc.ListenPortNo));
+                        Assert.Equal("OK", terminals[terminals.Count - 1].Send("WR DM0 1"));
+                    }
+                    Thread.Sleep(31000);
+                    foreach (Terminal terminal in terminals)
+                    {
+                        Assert.Null(terminal.Read());
+                    }
+                }
+                finally
+                {
+                    terminals.ForEach(terminal => terminal.Dispose());
+                    foreach (Plc plc in plcs)
+                    {
+                        Helpers.Stop(plc);
+                    }
+                    device.Stop();
+                }
+            }
+        }
+
+        [Fact]
+        public void ATerminalThatLeavesBeforeItsAnswerLeavesThePlcServing()
+        {
+            TcpListener device = Device.Serve(18812, new Device { Delay = 500 }.ServeHostLink);
+            TcpListener fxDevice = Device.Serve(18813, new Device { Delay = 500 }.ServeComputerLink);
+            using (SerialLine line = new SerialLine(18812))
+            using (SerialLine fxLine = new SerialLine(18813))
+            {
+                Plc[] plcs = {
+                    new KV5000 { PlcHost = "127.0.0.1", PlcPortNo = 18812, ListenPortNo = 18811 },
+                    new KV3000 { ComPort = line.Path, ListenPortNo = 18814 },
+                    new MELSEC.FX3U { ComPort = fxLine.Path, ListenPortNo = 18815 },
+                };
+                try
+                {
+                    foreach (Plc plc in plcs)
+                    {
+                        plc.Start();
+                        new Terminal(plc.ListenPortNo).Leave("WR D0 1");
+                        using (Terminal terminal = new Terminal(plc.ListenPortNo))
+                        {
+                            Assert.Equal("OK", terminal.Send("WR D0 2"));
+                        }
+                    }
+                }
+                finally
+                {
+                    foreach (Plc plc in plcs)
+                    {
+                        Helpers.Stop(plc);
+                    }
+                    device.Stop();
+                    fxDevice.Stop();
                 }
             }
         }
