@@ -155,7 +155,10 @@ namespace PlcKit
             {
                 TearDown();
                 SetPlcStatus(Status.Idle);
-                thread = null;
+                if (thread == Thread.CurrentThread)
+                {
+                    thread = null;
+                }
                 DidEnd();
             }
         }
@@ -171,7 +174,7 @@ namespace PlcKit
             {
                 try
                 {
-                    IPAddress[] ips = Dns.GetHostAddresses(Environment.UserDomainName);
+                    IPAddress[] ips = Dns.GetHostAddresses(Dns.GetHostName());
                     IPAddress targetIP = null;
                     foreach (IPAddress ip in ips)
                     {
@@ -260,7 +263,8 @@ namespace PlcKit
                     }
                     catch (IOException)
                     {
-
+                        // the receive timeout, or the terminal is gone
+                        numberOfReceiveChars = 0;
                     }
                     if (numberOfReceiveChars == 0)
                     {
@@ -323,8 +327,16 @@ namespace PlcKit
 
                 logger.Info("<< " + retStr);
 
-                terminalWriter.Write(retStr + "\r\n");
-                terminalWriter.Flush();
+                try
+                {
+                    terminalWriter.Write(retStr + "\r\n");
+                    terminalWriter.Flush();
+                }
+                catch (IOException)
+                {
+                    // the terminal left before its answer
+                    return;
+                }
             }
         }
 

@@ -117,7 +117,8 @@ namespace PlcKit.Keyence
 	                }
 	                catch (IOException)
 	                {
-	                    // I don't know why this exception is thrown.
+	                    // the receive timeout, or the terminal is gone
+	                    charsRead = 0;
 	                }
 	                
 	                if (charsRead == 0)
@@ -149,15 +150,23 @@ namespace PlcKit.Keyence
 	            		return;
 	            	}
 
-	                terminalWriter.Write(temp + "\n");
-
-					logger.Info("<< " + temp);
-	                
-	                if (temp.Contains("\r") == true)
+	                try
 	                {
-	                	terminalWriter.Flush();
-	                	
-	                	break;
+	                    terminalWriter.Write(temp + "\n");
+
+	                    logger.Info("<< " + temp);
+
+	                    if (temp.Contains("\r") == true)
+	                    {
+	                        terminalWriter.Flush();
+
+	                        break;
+	                    }
+	                }
+	                catch (IOException)
+	                {
+	                    // the terminal left before its answer
+	                    return;
 	                }
 	            }
 			}

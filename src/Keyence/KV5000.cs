@@ -72,7 +72,8 @@ namespace PlcKit.Keyence
                     }
                     catch (IOException)
                     {
-                        //何もしない
+                        // the receive timeout, or the terminal is gone
+                        numberOfReceiveChars = 0;
                     }
                     if (numberOfReceiveChars == 0)
                     {
@@ -98,14 +99,22 @@ namespace PlcKit.Keyence
                     {
                         return;
                     }
-                    terminalWriter.Write(buffer, 0, numberOfReceiveChars);
-                    string terminalLine = new String(buffer, 0, numberOfReceiveChars);
-                    logger.Info("<< " + terminalLine);
-
-                    if (terminalLine.Contains("\r"))
+                    try
                     {
-                        terminalWriter.Flush();
-                        break;
+                        terminalWriter.Write(buffer, 0, numberOfReceiveChars);
+                        string terminalLine = new String(buffer, 0, numberOfReceiveChars);
+                        logger.Info("<< " + terminalLine);
+
+                        if (terminalLine.Contains("\r"))
+                        {
+                            terminalWriter.Flush();
+                            break;
+                        }
+                    }
+                    catch (IOException)
+                    {
+                        // the terminal left before its answer
+                        return;
                     }
                 }
             }

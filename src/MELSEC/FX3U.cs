@@ -247,9 +247,13 @@ namespace PlcKit.MELSEC
 
         private void SetBoolValueForDevice(string deviceName, bool value)
         {
-            string sendpacket = frame.BitsWritePacket(new FXDevice(deviceName), new bool[] { value });
+            string sendpacket = frame.BitsWritePacket(deviceManager.DeviceForName(deviceName), new bool[] { value });
             SendPacket(sendpacket);
             string response = ReceivePacket();
+            if (!response.StartsWith(FXFrame.ACK.ToString()))
+            {
+                throw new PlcResponseException(sendpacket, response);
+            }
         }
 
         /// <summary>
@@ -281,9 +285,13 @@ namespace PlcKit.MELSEC
 
         private void SetIntValuesForDevice(string deviceName, int[] values)
         {
-            string sendpacket = frame.WordsWritePacket(new FXDevice(deviceName), values);
+            string sendpacket = frame.WordsWritePacket(deviceManager.DeviceForName(deviceName), values);
             SendPacket(sendpacket);
             string response = ReceivePacket();
+            if (!response.StartsWith(FXFrame.ACK.ToString()))
+            {
+                throw new PlcResponseException(sendpacket, response);
+            }
         }
 
         private void SetIntValueForDevice(string deviceName, int value)

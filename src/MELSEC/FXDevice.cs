@@ -110,7 +110,7 @@ namespace PlcKit.MELSEC
                 FXDeviceGroup group = DeviceGroupForName(Name);
                 if (num < group.FirstDevice.Number + group.Count)
                 {
-                    string name = Suffix + num.ToString("D4");
+                    string name = Suffix + num.ToString(Format);
                     return DeviceForName(name);
                 }
                 return null;

@@ -95,7 +95,7 @@ namespace PlcKit.MELSEC {
             return sb.ToString();
         }
 
-        public string BitsWritePacket(FXDevice device, bool[] bits) {
+        public virtual string BitsWritePacket(FXDevice device, bool[] bits) {
             int count = bits.Length;
             StringBuilder sb = new StringBuilder();
             sb.Append(HeaderFrame());
@@ -112,7 +112,7 @@ namespace PlcKit.MELSEC {
             return sb.ToString();
         }
 
-        public string WordsWritePacket(FXDevice device, Int32[] words) {
+        public virtual string WordsWritePacket(FXDevice device, Int32[] words) {
             int count = words.Length;
             StringBuilder sb = new StringBuilder();
             sb.Append(HeaderFrame());
@@ -121,7 +121,7 @@ namespace PlcKit.MELSEC {
             sb.Append(device.Name);
             sb.Append(count.ToString("X2"));
             foreach (Int32 word in words) {
-                sb.Append(word.ToString("X4"));
+                sb.Append((word & 0xFFFF).ToString("X4"));
             }
             sb.Append(CheckSum(sb.ToString()));
             sb.Insert(0, new string(new char[] { ENQ }));
@@ -154,6 +154,9 @@ namespace PlcKit.MELSEC {
         public virtual string BodyForResponse(string packet) {
             if (packet[0] == STX) {
                 return packet.Substring(5, packet.Length - 5 - 5);
+            }
+            if (packet[0] == NAK) {
+                throw new PlcResponseException(null, packet);
             }
             return null;
         }

@@ -11,7 +11,7 @@ namespace PlcKit.MELSEC {
             if(Suffix == "TS" || suffix == "CS") {
                 Format = "D3";
             } else {
-                Format = "D4";
+                Format = IsHexNumber ? "X4" : "D4";
             }
         }
 

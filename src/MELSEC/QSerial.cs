@@ -37,7 +37,7 @@ namespace PlcKit.MELSEC {
         /// </summary>
         protected override bool BoolValueForDevice(string deviceName)
         {
-            string sendPacket = frame.BitsReadPacket(new FXDevice(deviceName), 1);
+            string sendPacket = frame.BitsReadPacket(deviceManager.DeviceForName(deviceName), 1);
             SendPacket (sendPacket);
             string body = frame.BodyForResponse(ReceivePacket());
 
@@ -46,7 +46,7 @@ namespace PlcKit.MELSEC {
 
         protected override int[] IntValuesForDevice(string deviceName, int count)
         {
-            string sendPacket = frame.WordsReadPacket(new FXDevice(deviceName), count);
+            string sendPacket = frame.WordsReadPacket(deviceManager.DeviceForName(deviceName), count);
             SendPacket(sendPacket);
             string body = frame.BodyForResponse(ReceivePacket());
             
@@ -68,13 +68,16 @@ namespace PlcKit.MELSEC {
     public class MCQ4Frame : FXFrame
     {
 		/// <summary>
-		/// Strips 11 leading and 5 trailing characters of the reply. A reply not starting with STX
-		/// gives null. An empty packet throws.
+		/// Strips 11 leading and 5 trailing characters of the reply. A NAK (the PLC's error reply)
+		/// throws PlcResponseException, any other reply not starting with STX gives null. An empty
+		/// packet throws.
 		/// </summary>
 		public override string BodyForResponse(string packet)
         {
             if (packet[0] == STX) {
 				return packet.Substring(11, packet.Length - 11 - 5);
+			} else if (packet[0] == NAK) {
+				throw new PlcResponseException(null, packet);
 			} else {
 				return null;
 			}
@@ -122,9 +125,9 @@ namespace PlcKit.MELSEC {
 			sb.Append("0001");
 			// デバイスコード
 			sb.Append(DeviceNameStr(device));
-            // The count is padded to 4 digits. For example 5 becomes "0005". Counts of 10000 or
-            // more keep only the last 4 digits.
-            string strCount = "000" + count.ToString();
+            // The count is padded to 4 hex digits. For example 5 becomes "0005" and 16 "0010".
+            // Counts of 0x10000 or more keep only the last 4 digits.
+            string strCount = "000" + count.ToString("X");
             strCount = strCount.Substring(strCount.Length - 4, 4);
             sb.Append(strCount);
             sb.Append(CheckSum(sb.ToString()));
@@ -142,7 +145,7 @@ namespace PlcKit.MELSEC {
 			sb.Append("0000");
 			// デバイスコード
 			sb.Append(DeviceNameStr(device));
-            string strCount = "000" + count.ToString();
+            string strCount = "000" + count.ToString("X");
             strCount = strCount.Substring(strCount.Length - 4, 4);
             sb.Append(strCount);
             // The checksum covers the text before ENQ is prepended, so ENQ is not part of it.
@@ -153,17 +156,17 @@ namespace PlcKit.MELSEC {
             return sb.ToString();
         }
         
-        public string BitsWritePacket(FXDevice device, bool[] bits)
+        public override string BitsWritePacket(FXDevice device, bool[] bits)
         {
             int count = bits.Length;
 
             StringBuilder sb = new StringBuilder();
             sb.Append(HeaderFrame ());
             sb.Append("1401");
-            sb.Append("0000");
+            sb.Append("0001");
             // デバイスコード
 			sb.Append(DeviceNameStr(device));
-            string strCount = "000" + count.ToString();
+            string strCount = "000" + count.ToString("X");
             strCount = strCount.Substring(strCount.Length - 4, 4);
             sb.Append(strCount);
             foreach(bool bit in bits) {
@@ -176,7 +179,7 @@ namespace PlcKit.MELSEC {
             return sb.ToString();
         }
 
-        public string WordsWritePacket(FXDevice device, int[] words)
+        public override string WordsWritePacket(FXDevice device, int[] words)
         {
             int count = words.Length;
 
@@ -186,11 +189,11 @@ namespace PlcKit.MELSEC {
 			sb.Append("0000");
 			// デバイスコード
 			sb.Append(DeviceNameStr(device));
-            string strCount = "000" + count.ToString();
+            string strCount = "000" + count.ToString("X");
             strCount = strCount.Substring(strCount.Length - 4, 4);
             sb.Append(strCount);
             foreach(int word in words) {
-            	sb.Append(word.ToString("X4"));
+            	sb.Append((word & 0xFFFF).ToString("X4"));
             }
             sb.Append(CheckSum(sb.ToString()));
             sb.Insert(0, new string(new char[]{ENQ}));
