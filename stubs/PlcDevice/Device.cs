@@ -74,7 +74,7 @@ namespace PlcDevice
         /*
          * Reads lines ending with the given char, NUL (a serial break) and CR/LF left out.
          */
-        static IEnumerable<string> Lines(Stream stream, char end)
+        public static IEnumerable<string> Lines(Stream stream, char end)
         {
             StringBuilder line = new StringBuilder();
             int b;

@@ -64,23 +64,15 @@ namespace PlcKit.Tests
         static void AnswerInPieces(NetworkStream stream)
         {
             Device device = new Device();
-            StringBuilder frame = new StringBuilder();
-            int b;
-            while ((b = stream.ReadByte()) >= 0)
+            foreach (string frame in Device.Lines(stream, '\n'))
             {
-                if (b != '\n')
+                if (frame.Length > 0 && frame[0] == 0x05)
                 {
-                    frame.Append((char)b);
-                    continue;
-                }
-                if (frame[0] == 0x05)
-                {
-                    byte[] reply = Encoding.ASCII.GetBytes(device.ComputerLink(frame.ToString(1, frame.Length - 2)) + "\r");
+                    byte[] reply = Encoding.ASCII.GetBytes(device.ComputerLink(frame.Substring(1)) + "\r");
                     stream.Write(reply, 0, reply.Length);
                     Thread.Sleep(50);
                     stream.WriteByte((byte)'\n');
                 }
-                frame.Clear();
             }
         }
 
@@ -159,20 +151,13 @@ namespace PlcKit.Tests
         {
             return stream =>
             {
-                StringBuilder frame = new StringBuilder();
-                int b;
-                while ((b = stream.ReadByte()) >= 0)
+                foreach (string frame in Device.Lines(stream, '\n'))
                 {
-                    frame.Append((char)b);
-                    if (b == '\n' && frame[0] == 0x05)
+                    if (frame.Length > 0 && frame[0] == 0x05)
                     {
-                        string reply = DateTime.Now < time ? "\x15" : answer(frame.ToString(1, frame.Length - 3));
+                        string reply = DateTime.Now < time ? "\x15" : answer(frame.Substring(1));
                         byte[] bytes = Encoding.ASCII.GetBytes(reply + "\r\n");
                         stream.Write(bytes, 0, bytes.Length);
-                    }
-                    if (b == '\n')
-                    {
-                        frame.Clear();
                     }
                 }
             };
