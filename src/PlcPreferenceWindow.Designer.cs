@@ -24,7 +24,7 @@ namespace PlcKit
             this.cancelButton = new System.Windows.Forms.Button();
             this.plcDemoPreference = new PlcKit.PlcDemoPreference();
             this.plcSerialPreference = new PlcKit.PlcSerialPreference();
-            this.plcEtherPrererence = new PlcKit.PlcEtherPrererence();
+            this.plcEtherPreference = new PlcKit.PlcEtherPreference();
             this.plcPreference = new PlcKit.PlcPreference();
             this.SuspendLayout();
             // 
@@ -84,14 +84,14 @@ namespace PlcKit
             this.plcSerialPreference.TabIndex = 7;
             this.plcSerialPreference.Visible = false;
             // 
-            // plcEtherPrererence
+            // plcEtherPreference
             // 
-            this.plcEtherPrererence.Location = new System.Drawing.Point(-22, 135);
-            this.plcEtherPrererence.Name = "plcEtherPrererence";
-            this.plcEtherPrererence.Plc = null;
-            this.plcEtherPrererence.Size = new System.Drawing.Size(192, 164);
-            this.plcEtherPrererence.TabIndex = 6;
-            this.plcEtherPrererence.Visible = false;
+            this.plcEtherPreference.Location = new System.Drawing.Point(-22, 135);
+            this.plcEtherPreference.Name = "plcEtherPreference";
+            this.plcEtherPreference.Plc = null;
+            this.plcEtherPreference.Size = new System.Drawing.Size(192, 164);
+            this.plcEtherPreference.TabIndex = 6;
+            this.plcEtherPreference.Visible = false;
             // 
             // plcPreference
             // 
@@ -111,7 +111,7 @@ namespace PlcKit
             this.ClientSize = new System.Drawing.Size(292, 272);
             this.Controls.Add(this.plcDemoPreference);
             this.Controls.Add(this.plcSerialPreference);
-            this.Controls.Add(this.plcEtherPrererence);
+            this.Controls.Add(this.plcEtherPreference);
             this.Controls.Add(this.plcPreference);
             this.Controls.Add(this.cancelButton);
             this.Controls.Add(this.addButton);
@@ -134,7 +134,7 @@ namespace PlcKit
         private System.Windows.Forms.Button addButton;
         private System.Windows.Forms.Button cancelButton;
         private PlcPreference plcPreference;
-        private PlcEtherPrererence plcEtherPrererence;
+        private PlcEtherPreference plcEtherPreference;
         private PlcSerialPreference plcSerialPreference;
         private PlcDemoPreference plcDemoPreference;
     }

@@ -38,7 +38,7 @@ namespace PlcKit
          */
         private void AdjustLocations()
         {
-            plcEtherPrererence.Location = plcPreference.Location;
+            plcEtherPreference.Location = plcPreference.Location;
             plcSerialPreference.Location = plcPreference.Location;
             plcDemoPreference.Location = plcPreference.Location;
         }
@@ -62,15 +62,15 @@ namespace PlcKit
             Type plcType = plc.GetType();
 
             //すべて非表示
-            plcEtherPrererence.Visible = false;
+            plcEtherPreference.Visible = false;
             plcSerialPreference.Visible = false;
             plcDemoPreference.Visible = false;
 
             if (plcType == typeof(Keyence.KV5000))
             {
-                plcEtherPrererence.Visible = true;
-                plcEtherPrererence.Plc = plc;
-                SelectedPreference = plcEtherPrererence;
+                plcEtherPreference.Visible = true;
+                plcEtherPreference.Plc = plc;
+                SelectedPreference = plcEtherPreference;
             }
             else if (plcType == typeof(Keyence.KV3000))
             {

@@ -29,7 +29,7 @@ namespace PlcKit.Tests
             {
                 window.Show();
                 Application.DoEvents();
-                PlcPreference ether = Helpers.Find<PlcPreference>(window, "plcEtherPrererence");
+                PlcPreference ether = Helpers.Find<PlcPreference>(window, "plcEtherPreference");
                 TextBox port = Helpers.Find<TextBox>(ether, "portTextBox");
                 port.Text = "abc";
                 Assert.Throws<FormatException>(() => ether.OKAction());

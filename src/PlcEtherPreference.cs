@@ -5,7 +5,7 @@ namespace PlcKit
 	/// <summary>
 	/// Settings page for host name and TCP port of a network PLC.
 	/// </summary>
-	public class PlcEtherPrererence : PlcPreference
+	public class PlcEtherPreference : PlcPreference
 	{
 		private System.Windows.Forms.GroupBox groupBox2;
 		private System.Windows.Forms.TextBox plcPortTextBox;
@@ -14,7 +14,7 @@ namespace PlcKit
 		private System.Windows.Forms.Label label2;
 		private System.ComponentModel.IContainer components = null;
 
-		public PlcEtherPrererence()
+		public PlcEtherPreference()
 		{
 			InitializeComponent();
 		}
@@ -25,7 +25,7 @@ namespace PlcKit
 			}
 		}
 		
-		private void PlcEtherPrererence_Load(object sender, EventArgs e)
+		private void PlcEtherPreference_Load(object sender, EventArgs e)
 		{
 			
 		}
@@ -125,14 +125,14 @@ namespace PlcKit
             this.label2.TabIndex = 4;
             this.label2.Text = "IP/Name";
             // 
-            // PlcEtherPrererence
+            // PlcEtherPreference
             // 
             this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 12F);
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
             this.Controls.Add(this.groupBox2);
-            this.Name = "PlcEtherPrererence";
+            this.Name = "PlcEtherPreference";
             this.Size = new System.Drawing.Size(192, 164);
-            this.Load += new System.EventHandler(this.PlcEtherPrererence_Load);
+            this.Load += new System.EventHandler(this.PlcEtherPreference_Load);
             this.Controls.SetChildIndex(this.groupBox2, 0);
             this.groupBox2.ResumeLayout(false);
             this.groupBox2.PerformLayout();
