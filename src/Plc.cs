@@ -25,7 +25,7 @@ namespace PlcKit
 
         private Thread thread;
 
-        #region deledate
+        #region delegate
         public IPlcDelegate Owner { get; set; }
         #endregion
 

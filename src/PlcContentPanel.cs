@@ -69,7 +69,7 @@ namespace PlcKit
 			cells.Add(CurrentCell);
 			ReloadCells();
 			ValidateScrollView();
-			SaveChages();
+			SaveChanges();
 			
 			if (initialized)
 			{
@@ -103,7 +103,7 @@ namespace PlcKit
 			}
 			
 			ReloadCells();
-			SaveChages();
+			SaveChanges();
 		}
 
 		private void ReloadCells()
@@ -184,10 +184,10 @@ namespace PlcKit
 			
 		}
 		
-		bool adjustingScrilView = false;
+		bool adjustingScrollView = false;
 		void PlcContentPanel_SizeChanged(object sender, EventArgs e)
 		{
-	    	if (adjustingScrilView == false)
+	    	if (adjustingScrollView == false)
 			{
 	    		this.ValidateScrollView();
 	    	}
@@ -197,7 +197,7 @@ namespace PlcKit
 	    {
 	    	try
 	    	{
-		    	adjustingScrilView = true;
+		    	adjustingScrollView = true;
 		    	
 		    	this.AutoScroll = false;
 		    	
@@ -223,11 +223,11 @@ namespace PlcKit
 		    }
 		    finally
 		    {
-		    	adjustingScrilView = false;
+		    	adjustingScrollView = false;
 		    }
 	    }
 	    
-	    public void SaveChages()
+	    public void SaveChanges()
 	    {
 	    	if (initialized == true)
 	    	{

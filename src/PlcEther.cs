@@ -17,7 +17,7 @@ namespace PlcKit
         }
 
         #region methods
-        #region IPlcServerSettings
+        #region IPlcEtherSettings
         public string PlcHost
         {
             get { return plcHost; }

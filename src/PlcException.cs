@@ -24,7 +24,7 @@ namespace PlcKit {
             get { return sendString; }
         }
 
-        public string ResponseSting {
+        public string ResponseString {
             get { return responseString; }
         }
 

@@ -23,10 +23,10 @@ namespace PlcKit {
 			ValidateControls();
 		}
 
-		private PlcContentPanel o;
+		private PlcContentPanel owner;
 		private PlcContentPanel Owner {
-			get { return o; }
-			set { o = value; }
+			get { return owner; }
+			set { owner = value; }
 		}
 
 		public Plc Plc {
