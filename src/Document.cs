@@ -90,7 +90,7 @@ namespace PlcKit
 				this.Plcs = (IList<Plc>)info.GetValue("Plcs", typeof(IList<Plc>));
 			} catch (Exception) { }
 			try {
-				this.AutoRun = (bool)info.GetBoolean("AutoRun");
+				this.AutoRun = info.GetBoolean("AutoRun");
 			} catch (Exception) { }
         }
 		

@@ -45,7 +45,7 @@ namespace PlcKit
 		{
 			base.ValidateSettings();
 
-			UInt16 port = UInt16.Parse(plcPortTextBox.Text);
+			UInt16.Parse(plcPortTextBox.Text);
 		}
 		
 		protected override void StoreSettingsToPlc()

@@ -56,7 +56,7 @@ namespace PlcKit {
 		#region Plc メソッド
 		public override string PlcDescription {
 			get {
-				return "PLC " + (string)ComPort + ":" + Baudrate.ToString();
+				return "PLC " + ComPort + ":" + Baudrate.ToString();
 			}
 		}
 

@@ -237,7 +237,6 @@ namespace PlcKit.MELSEC
         {
             int[] values = IntValuesForDevice(group.Name, group.Count);
 
-            String[] str = new string[values.Length];
             int i = 0;
             foreach (int item in values)
             {
@@ -303,14 +302,14 @@ namespace PlcKit.MELSEC
         {
             string sendPacket = frame.RemoteRunPacket();
             SendPacket(sendPacket);
-            string body = frame.BodyForResponse(ReceivePacket());
+            frame.BodyForResponse(ReceivePacket());
         }
 
         private void RemoteStop()
         {
             string sendPacket = frame.RemoteStopPacket();
             SendPacket(sendPacket);
-            string body = frame.BodyForResponse(ReceivePacket());
+            frame.BodyForResponse(ReceivePacket());
         }
         
 		/// <summary>

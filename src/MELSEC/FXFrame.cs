@@ -47,8 +47,7 @@ namespace PlcKit.MELSEC {
         }
 
         public string WaitTimeFrame() {
-            Double waitTime = WaitTime;
-            Int32 time = (Int32)(waitTime * 100);
+            Int32 time = (Int32)(WaitTime * 100);
             if (time > 15) time = 15;
             return time.ToString("X1");
         }
@@ -164,11 +163,10 @@ namespace PlcKit.MELSEC {
         public string CheckSum(string body) {
             int sum = 0;
             foreach (char c in body) {
-                sum += (int)c;
+                sum += c;
             }
             sum &= 0xFF;
-            string sumString = sum.ToString("X2");
-            return sumString;
+            return sum.ToString("X2");
         }
 
         public string TestPacket() {

@@ -66,7 +66,7 @@ namespace PlcKit.Tests
             Device device = new Device();
             foreach (string frame in Device.Lines(stream, '\n'))
             {
-                if (frame.Length > 0 && frame[0] == 0x05)
+                if (frame.Length > 0 && frame[0] == FXFrame.ENQ)
                 {
                     byte[] reply = Encoding.ASCII.GetBytes(device.ComputerLink(frame.Substring(1)) + "\r");
                     stream.Write(reply, 0, reply.Length);
@@ -153,9 +153,9 @@ namespace PlcKit.Tests
             {
                 foreach (string frame in Device.Lines(stream, '\n'))
                 {
-                    if (frame.Length > 0 && frame[0] == 0x05)
+                    if (frame.Length > 0 && frame[0] == FXFrame.ENQ)
                     {
-                        string reply = DateTime.Now < time ? "\x15" : answer(frame.Substring(1));
+                        string reply = DateTime.Now < time ? FXFrame.NAK.ToString() : answer(frame.Substring(1));
                         byte[] bytes = Encoding.ASCII.GetBytes(reply + "\r\n");
                         stream.Write(bytes, 0, bytes.Length);
                     }
